@@ -20,9 +20,9 @@ namespace GetResource
                 m_ApplicationPath += "\\";
             // 加载窗体几个图片信息
             m_Images = new Image[3];
-            m_Images[0] = Image.FromFile(m_ApplicationPath+ "image\\down.gif");
-            m_Images[1] = Image.FromFile(m_ApplicationPath+ "image\\Stop1.bmp");
-            m_Images[2] = Image.FromFile(m_ApplicationPath+ "image\\Stop2.bmp");
+            m_Images[0] = Image.FromFile(System.IO.Path.GetFullPath(m_ApplicationPath+ "image\\down.gif"));
+            m_Images[1] = Image.FromFile(System.IO.Path.GetFullPath(m_ApplicationPath+ "image\\Stop1.bmp"));
+            m_Images[2] = Image.FromFile(System.IO.Path.GetFullPath(m_ApplicationPath+ "image\\Stop2.bmp"));
 
             m_FormThread = new FormThread(this);
         }

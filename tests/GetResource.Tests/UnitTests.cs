@@ -1,0 +1,102 @@
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using GetResource.Update;
+using Microsoft.Win32;
+using Xunit;
+
+namespace GetResource.Tests
+{
+    /// <summary>
+    /// The units of a package (job 4), each applied through UpdateFileBase.Update.
+    /// </summary>
+    public class UnitTests
+    {
+        static string Dir { get { return Package.Dir; } }
+
+        [Fact]
+        public void CopyFile_UnpacksTheFileIntoItsFolder()
+        {
+            Directory.CreateDirectory(Dir + "copy");
+            File.WriteAllText(Dir + "copy/a.txt", "old");
+
+            string pkg = Package.Write("copy.pkg", new UpdateOneCopyFile(null, null, "copy\\", "a.txt", Package.Zip("new")));
+
+            Assert.True(Package.Apply(pkg));
+            Assert.Equal("new", File.ReadAllText(Dir + "copy/a.txt"));
+        }
+
+        [Fact]
+        public void DeleteFile_RemovesTheFile()
+        {
+            File.WriteAllText(Dir + "del.txt", "x");
+
+            Assert.True(Package.Apply(Package.Write("del.pkg", new UpdateOneDeleteFile(null, null, "", "del.txt"))));
+            Assert.False(File.Exists(Dir + "del.txt"));
+        }
+
+        [Fact]
+        public void CreateDir_CreatesTheFolder()
+        {
+            Assert.True(Package.Apply(Package.Write("dir.pkg", new UpdateOneCreateDir(null, null, "made"))));
+            Assert.True(Directory.Exists(Dir + "made"));
+        }
+
+        [Fact]
+        public void RunExe_WaitsForTheProgramToEnd()
+        {
+            File.WriteAllText(Dir + "slow.exe", "#!/bin/sh\nsleep 1\necho done > '" + Dir + "ran.txt'\n");
+            Process.Start("chmod", "+x " + Dir + "slow.exe").WaitForExit();
+
+            Assert.True(Package.Apply(Package.Write("run.pkg", new UpdateOneRunExe(null, null, "slow.exe"))));
+            Assert.Equal("done\n", File.ReadAllText(Dir + "ran.txt"));
+        }
+
+        [Fact]
+        public void Registry_SetsStringAndIntValues_AndDeletesOne()
+        {
+            string key = "GetResource.Tests\\" + Path.GetFileName(Dir.TrimEnd('/'));
+            string pkg = Package.Write("reg.pkg",
+                new UpdateOneUpdateRegistor(null, null, key, "text", "value"),
+                new UpdateOneUpdateRegistor(null, null, key, "number", 42),
+                new UpdateOneUpdateRegistor(null, null, key, "gone", "x"),
+                new UpdateOneDeleteRegistor(null, null, key, "gone"));
+
+            Assert.True(Package.Apply(pkg));
+            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey("Software\\" + key))
+            {
+                Assert.Equal("value", rk.GetValue("text"));
+                Assert.Equal(42, rk.GetValue("number"));
+                Assert.Null(rk.GetValue("gone"));
+            }
+        }
+
+        [Fact]
+        public void ModifyXml_AddsModifiesAndDeletesNodes()
+        {
+            File.WriteAllText(Dir + "app.xml", "<root><a id=\"1\">old</a><b id=\"2\"/></root>");
+            string orders = "<modify><file><type>xml</type><name>app.xml</name><items>"
+                + "<item><parent>/root</parent><type>add</type><name>c</name><value>added</value>"
+                + "<properties><property><name>id</name><value>3</value></property></properties></item>"
+                + "<item><parent>/root</parent><type>modify</type><name>a</name><value/>"
+                + "<property><name>id</name><value>1</value></property><properties><value>changed</value></properties></item>"
+                + "<item><parent>/root</parent><type>delete</type><name>b</name><value/>"
+                + "<property><name>id</name><value>2</value></property></item>"
+                + "</items></file></modify>";
+
+            Assert.True(Package.Apply(Package.Write("xml.pkg", Package.Zipped(UpdateOneBase.TypeModify, "xml.xml", orders))));
+            XmlDocument doc = new XmlDocument();
+            doc.Load(Dir + "app.xml");
+            Assert.Equal("<root><a id=\"1\">changed</a><c id=\"3\">added</c></root>", doc.DocumentElement.OuterXml);
+        }
+
+        [Fact]
+        public void UnzipFile_ReportsAMissingOrBrokenPackage()
+        {
+            File.WriteAllText(Dir + "broken.zip", "not zip data");
+
+            Assert.Equal(-1, ZipUnzipFile.UnzipFile(Dir + "missing.zip", Dir + "out.txt"));
+            Assert.Equal(-2, ZipUnzipFile.UnzipFile(Dir + "broken.zip", Dir + "out.txt"));
+        }
+    }
+}

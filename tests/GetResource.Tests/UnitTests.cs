@@ -1,8 +1,10 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Xml;
 using GetResource.Update;
 using Microsoft.Win32;
+using SYRAVIO.DalvoLin.Base;
 using Xunit;
 
 namespace GetResource.Tests
@@ -88,6 +90,37 @@ namespace GetResource.Tests
             XmlDocument doc = new XmlDocument();
             doc.Load(Dir + "app.xml");
             Assert.Equal("<root><a id=\"1\">changed</a><c id=\"3\">added</c></root>", doc.DocumentElement.OuterXml);
+        }
+
+        [Fact]
+        public void ModifyIni_WritesAndDeletesKeysAndSections()
+        {
+            File.WriteAllText(Dir + "app.ini", "[S]\r\nk1=v1\r\nk3=v3\r\n[Old]\r\nz=1\r\n");
+            string orders = "<modify><file><type>ini</type><name>app.ini</name><items>"
+                + "<item><type>add</type><parent>S</parent><name>k2</name><value>v2</value></item>"
+                + "<item><type>modify</type><parent>S</parent><name>k1</name><value>changed</value></item>"
+                + "<item><type>delete</type><parent>S</parent><name>k3</name></item>"
+                + "<item><type>delete</type><parent>Old</parent><name></name></item>"
+                + "</items></file></modify>";
+
+            Assert.True(Package.Apply(Package.Write("ini.pkg", Package.Zipped(UpdateOneBase.TypeModify, "ini.xml", orders))));
+            ReadWriteIniFile ini = new ReadWriteIniFile(Package.InstallPath + "app.ini");
+            Assert.Equal("changed", ini.ReadString("S", "k1"));
+            Assert.Equal("v2", ini.ReadString("S", "k2"));
+            Assert.Equal("", ini.ReadString("S", "k3"));
+            Assert.Equal("", ini.ReadString("Old", "z"));
+        }
+
+        [Fact]
+        public void Self_UnpacksIntoTemp_AndListsItInUserIni()
+        {
+            byte[] data = Package.Zip("new updater");
+            Action<BinaryWriter> self = bw => { bw.Write(UpdateOneBase.TypeSelf); bw.Write("GetResource.exe"); bw.Write("bin\\"); bw.Write(data.Length); bw.Write(data); };
+            File.WriteAllText(Dir + "User.ini", "[SystemInfo]\r\nNewUpdateFile=Other.dll$\r\n");
+
+            Assert.True(Package.Apply(Package.Write("self.pkg", self)));
+            Assert.Equal("new updater", File.ReadAllText(Dir + "Temp/GetResource.exe"));
+            Assert.Equal("Other.dll$,GetResource.exe$bin\\", new ReadWriteIniFile(Package.InstallPath + "User.ini").ReadString("SystemInfo", "NewUpdateFile"));
         }
 
         [Fact]

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using GetResource.Update;
+using SYRAVIO.DalvoLin.Base;
+using Xunit;
+
+namespace GetResource.Tests
+{
+    /// <summary>
+    /// The download list (job 3): ThreadGetInfoFromInternet reads User.ini and keeps Temp\ in
+    /// Application.StartupPath, which in a test is the test host's folder; both are removed after each test.
+    /// </summary>
+    public class ThreadTests : IDisposable
+    {
+        class Server : IThreadServer
+        {
+            public readonly List<string> Shown = new List<string>();
+            public readonly ManualResetEvent Ended = new ManualResetEvent(false);
+
+            public bool ShowProgress(string Info)
+            {
+                Shown.Add(Info);
+                return true;
+            }
+
+            public void ThreadStatusChange(int nTag)
+            {
+                if (nTag == 2)
+                    Ended.Set();
+            }
+        }
+
+        static readonly string StartupDir = Application.StartupPath + "/";
+        readonly ReadWriteIniFile m_UserIni = new ReadWriteIniFile(Application.StartupPath + "\\User.ini");
+
+        public void Dispose()
+        {
+            File.Delete(StartupDir + "User.ini");
+            if (Directory.Exists(StartupDir + "Temp"))
+                Directory.Delete(StartupDir + "Temp", true);
+        }
+
+        /// <summary>Writes User.ini with one entry a package, each a CopyFile of "&lt;name&gt;.txt"; returns the entries' times.</summary>
+        string[] WriteList(params string[] Names)
+        {
+            string[] times = new string[Names.Length];
+            File.WriteAllText(StartupDir + "User.ini", "[SystemInfo]\r\nUpdateFileCount=" + Names.Length + "\r\n");
+            for (int i = 0; i < Names.Length; i++)
+            {
+                string pkg = Package.Write(Names[i] + ".pkg", new UpdateOneCopyFile(null, null, "", Names[i] + ".txt", Package.Zip(Names[i])));
+                times[i] = new DateTime(2026, 1, i + 1, 10, 0, 0).ToString();
+                m_UserIni.WriteString("SystemInfo", "UpdateFile" + (i + 1), pkg + "\t" + times[i]);
+            }
+            return times;
+        }
+
+        static Server Run()
+        {
+            Server server = new Server();
+            new ThreadGetInfoFromInternet(server);
+            Assert.True(server.Ended.WaitOne(30000));
+            return server;
+        }
+
+        [Fact]
+        public void DownloadsAndAppliesEachEntry_AndRecordsItInUserIni()
+        {
+            string[] times = WriteList("list1", "list2");
+
+            Server server = Run();
+
+            Assert.Equal("list1", File.ReadAllText(Package.Dir + "list1.txt"));
+            Assert.Equal("list2", File.ReadAllText(Package.Dir + "list2.txt"));
+            Assert.Equal("", m_UserIni.ReadString("SystemInfo", "UpdateFile1"));
+            Assert.Equal("", m_UserIni.ReadString("SystemInfo", "UpdateFile2"));
+            Assert.Equal(DateTime.Parse(times[0]).AddSeconds(1), DateTime.Parse(m_UserIni.ReadString("SystemInfo", "ResourceTime")));
+            Assert.Contains("正在更新文件list2.pkg...", server.Shown);
+        }
+
+        [Fact]
+        public void WithoutACount_ShowsThatThereIsNothingToFetch()
+        {
+            File.WriteAllText(StartupDir + "User.ini", "[SystemInfo]\r\nUpdateFileCount=none\r\n");
+
+            Assert.Equal("获取更新资源失败，请稍后再试！", Run().Shown[2]);
+        }
+    }
+}

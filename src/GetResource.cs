@@ -57,7 +57,7 @@ namespace GetResource
 
         protected bool IsStop
         {
-            get { return m_nStatus == 0; }
+            get { return m_nStatus == 2; }
         }
 
         public bool IsWorking
@@ -108,7 +108,7 @@ namespace GetResource
                 for (int i = Count; i > 0 && !IsStop; i--)
                 {
                     UpdateFile file = new UpdateFile(GetUpdateFileInfo(i),m_LocalFilePath);
-                    ShowProgress("下载文件：第" + (i + 1).ToString() + "个，共" + Count + "个 " + file.FileName);
+                    ShowProgress("下载文件：第" + (Count - i + 1).ToString() + "个，共" + Count + "个 " + file.FileName);
                     file.Download(Client);
 
                     //更新完毕，开始更新本地文件
@@ -116,7 +116,7 @@ namespace GetResource
                     file.Update(Application.StartupPath + "\\",new  GetResource.Update.dgtShowInfo(ShowProgress));
                     UpdateSuccess(i,file.ResourceTime);
                 }
-                if (IsStop)
+                if (!IsStop)
                     ShowProgress("资源下载结束！");
                 else
                     ShowProgress("资源下载被中止！");
@@ -128,7 +128,7 @@ namespace GetResource
 
         private void UpdateSuccess(int i,string ResourceTime)
         {
-            SettingFile.WriteString("SystemInfo", "UpdateFileCount", i.ToString());
+            SettingFile.WriteString("SystemInfo", "UpdateFileCount", (i - 1).ToString());
             SettingFile.WriteString("SystemInfo", "UpdateFile" + i.ToString(), "");
 
             SettingFile.WriteString("SystemInfo", "ResourceTime", DateTime.Parse(ResourceTime).AddSeconds(1).ToString());

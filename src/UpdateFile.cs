@@ -48,6 +48,8 @@ namespace GetResource
                     funShowInfo(_FileName + "更新过程中出错");
                 }
             }
+            else
+                UpdateFileBase.UpdateSuccess();
         }
         public void Download(WebClient webClient)
         {

@@ -68,7 +68,7 @@ namespace GetResource.Update
                 if (!m_ShowInfo("读取更新文件..." + i))
                     return false;
                 // 读入更新单元的类型和备份目录
-                m_Update[i] = UpdateOneBase.ReadFile(Br, m_InstallPath + "backup\\", m_InstallPath);
+                m_Update[i] = UpdateOneBase.ReadFile(Br, m_InstallPath + "Backup\\", m_InstallPath);
                 // 读入更新单元的其他信息
                 m_Update[i].ReadFromFile(Br);
 

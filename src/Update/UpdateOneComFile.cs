@@ -44,7 +44,7 @@ namespace GetResource.Update
             GetSystemDirectory(Path, 128);
             System.Diagnostics.Process Cmd = new System.Diagnostics.Process();
             Cmd.StartInfo.FileName = Path.ToString() + "\\regsvr32.exe";
-            Cmd.StartInfo.WorkingDirectory = FileName.Substring(0, FileName.LastIndexOf("\\") + 1);   //切换到ocx所在路径　
+            Cmd.StartInfo.WorkingDirectory = System.IO.Path.GetFullPath(FileName.Substring(0, FileName.LastIndexOf("\\") + 1));   //切换到ocx所在路径　
             Cmd.StartInfo.Arguments = "/i \"" + FileName.Substring(FileName.LastIndexOf("\\") + 1) + "\" /s";   //这是注册
             Cmd.StartInfo.UseShellExecute = false;
             Cmd.StartInfo.RedirectStandardOutput = true;
@@ -61,7 +61,7 @@ namespace GetResource.Update
             GetSystemDirectory(Path, 128);
             System.Diagnostics.Process Cmd = new System.Diagnostics.Process();
             Cmd.StartInfo.FileName = Path.ToString() + "\\regsvr32.exe";
-            Cmd.StartInfo.WorkingDirectory = FileName.Substring(0, FileName.LastIndexOf("\\") + 1);   //切换到ocx所在路径　
+            Cmd.StartInfo.WorkingDirectory = System.IO.Path.GetFullPath(FileName.Substring(0, FileName.LastIndexOf("\\") + 1));   //切换到ocx所在路径　
             Cmd.StartInfo.Arguments = "/u \"" + FileName.Substring(FileName.LastIndexOf("\\") + 1) + "\" /s";   //这是注销
             Cmd.StartInfo.UseShellExecute = false;
             Cmd.StartInfo.RedirectStandardOutput = true;

@@ -37,6 +37,7 @@ namespace GetResource.Update
             {
                 try
                 {
+                    File.Delete(DstFileName);
                     File.Move(PathInFolder(BackUpDir, BackUpDir + m_FileName), DstFileName);
                 }
                 catch { }

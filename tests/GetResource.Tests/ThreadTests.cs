@@ -19,10 +19,12 @@ namespace GetResource.Tests
         {
             public readonly List<string> Shown = new List<string>();
             public readonly ManualResetEvent Ended = new ManualResetEvent(false);
+            public Action<string> OnShow = Info => { };
 
             public bool ShowProgress(string Info)
             {
                 Shown.Add(Info);
+                OnShow(Info);
                 return true;
             }
 
@@ -57,9 +59,9 @@ namespace GetResource.Tests
             return times;
         }
 
-        static Server Run()
+        static Server Run(Server server = null)
         {
-            Server server = new Server();
+            server = server ?? new Server();
             new ThreadGetInfoFromInternet(server);
             Assert.True(server.Ended.WaitOne(30000));
             return server;
@@ -76,8 +78,34 @@ namespace GetResource.Tests
             Assert.Equal("list2", File.ReadAllText(Package.Dir + "list2.txt"));
             Assert.Equal("", m_UserIni.ReadString("SystemInfo", "UpdateFile1"));
             Assert.Equal("", m_UserIni.ReadString("SystemInfo", "UpdateFile2"));
+            Assert.Equal("0", m_UserIni.ReadString("SystemInfo", "UpdateFileCount"));
             Assert.Equal(DateTime.Parse(times[0]).AddSeconds(1), DateTime.Parse(m_UserIni.ReadString("SystemInfo", "ResourceTime")));
-            Assert.Contains("正在更新文件list2.pkg...", server.Shown);
+            Assert.Contains("下载文件：第1个，共2个 list2.pkg", server.Shown);
+            Assert.Contains("下载文件：第2个，共2个 list1.pkg", server.Shown);
+            Assert.Equal("资源下载结束！", server.Shown[server.Shown.Count - 1]);
+        }
+
+        [Fact]
+        public void AStop_EndsTheWorkAfterTheCurrentFile()
+        {
+            WriteList("stop1", "stop2");
+            ThreadGetInfoFromInternet thread = null;
+            Server server = new Server();
+            server.OnShow = Info =>
+            {
+                if (Info == "正在更新文件stop2.pkg...")
+                {
+                    new Thread(() => thread.Exit()).Start();
+                    Thread.Sleep(500);
+                }
+            };
+            thread = new ThreadGetInfoFromInternet(server);
+
+            Assert.True(server.Ended.WaitOne(30000));
+            Assert.True(File.Exists(Package.Dir + "stop2.txt"));
+            Assert.False(File.Exists(Package.Dir + "stop1.txt"));
+            Assert.Equal("1", m_UserIni.ReadString("SystemInfo", "UpdateFileCount"));
+            Assert.Equal("资源下载被中止！", server.Shown[server.Shown.Count - 1]);
         }
 
         [Fact]

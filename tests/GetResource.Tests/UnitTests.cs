@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Xml;
 using GetResource.Update;
 using Microsoft.Win32;
@@ -17,7 +18,7 @@ namespace GetResource.Tests
         static string Dir { get { return Package.Dir; } }
 
         [Fact]
-        public void CopyFile_UnpacksTheFileIntoItsFolder()
+        public void CopyFile_UnpacksTheFileIntoItsFolder_AndMovesTheOldOneToBackup()
         {
             Directory.CreateDirectory(Dir + "copy");
             File.WriteAllText(Dir + "copy/a.txt", "old");
@@ -26,15 +27,32 @@ namespace GetResource.Tests
 
             Assert.True(Package.Apply(pkg));
             Assert.Equal("new", File.ReadAllText(Dir + "copy/a.txt"));
+            Assert.Equal("old", File.ReadAllText(Dir + "Backup/a.txt"));
         }
 
         [Fact]
-        public void DeleteFile_RemovesTheFile()
+        public void DeleteFile_MovesTheFileToBackup()
         {
             File.WriteAllText(Dir + "del.txt", "x");
 
             Assert.True(Package.Apply(Package.Write("del.pkg", new UpdateOneDeleteFile(null, null, "", "del.txt"))));
             Assert.False(File.Exists(Dir + "del.txt"));
+            Assert.Equal("x", File.ReadAllText(Dir + "Backup/del.txt"));
+        }
+
+        [Fact]
+        public void ComFile_IsCopied_UnregisteredBefore_AndRegisteredAfter()
+        {
+            StringBuilder stubs = new StringBuilder(128);
+            UpdateOneComFile.GetSystemDirectory(stubs, 128);
+            string log = stubs + "/regsvr32.log", ran = " (in " + Dir.TrimEnd('/') + ")";
+
+            Assert.True(Package.Apply(Package.Write("com.pkg", new UpdateOneComFile(null, null, "", "x.ocx", Package.Zip("com")))));
+            Assert.Equal("com", File.ReadAllText(Dir + "x.ocx"));
+            for (int i = 0; i < 50 && !(File.Exists(log) && File.ReadAllText(log).Contains("/i x.ocx /s" + ran)); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Contains("/u x.ocx /s" + ran, File.ReadAllText(log));
+            Assert.Contains("/i x.ocx /s" + ran, File.ReadAllText(log));
         }
 
         [Fact]

@@ -109,6 +109,17 @@ namespace GetResource.Tests
         }
 
         [Fact]
+        public void AnEntryWithoutAValidAddress_IsNotDownloaded()
+        {
+            File.WriteAllText(StartupDir + "User.ini", "[SystemInfo]\r\nUpdateFileCount=1\r\nUpdateFile1=no address\r\n");
+
+            Server server = Run();
+
+            Assert.Equal("资源下载结束！", server.Shown[server.Shown.Count - 1]);
+            Assert.Equal("0", m_UserIni.ReadString("SystemInfo", "UpdateFileCount"));
+        }
+
+        [Fact]
         public void WithoutACount_ShowsThatThereIsNothingToFetch()
         {
             File.WriteAllText(StartupDir + "User.ini", "[SystemInfo]\r\nUpdateFileCount=none\r\n");

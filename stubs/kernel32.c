@@ -51,15 +51,21 @@ static char *read_file(const char *file)
     return text;
 }
 
+/* Narrows the range [*b, *e) to leave out the blanks around it. */
+static void strip(const char **b, const char **e)
+{
+    while (*b < *e && isspace((unsigned char)**b))
+        (*b)++;
+    while (*e > *b && isspace((unsigned char)(*e)[-1]))
+        (*e)--;
+}
+
 /* The bounds of line s without its end and the blanks around it. */
 static void trim(const char *s, const char **b, const char **e)
 {
     *b = s;
     *e = s + strcspn(s, "\r\n");
-    while (*b < *e && isspace((unsigned char)**b))
-        (*b)++;
-    while (*e > *b && isspace((unsigned char)(*e)[-1]))
-        (*e)--;
+    strip(b, e);
 }
 
 static int same_name(const char *b, const char *e, const char *name)
@@ -78,10 +84,7 @@ static int is_section(const char *line, const char *section)
         return 1;
     b++;
     e--;
-    while (b < e && isspace((unsigned char)*b))
-        b++;
-    while (e > b && isspace((unsigned char)e[-1]))
-        e--;
+    strip(&b, &e);
     return same_name(b, e, section);
 }
 
@@ -95,10 +98,7 @@ static const char *is_key(const char *line, const char *key)
         return NULL;
     b = line;
     e = eq;
-    while (b < e && isspace((unsigned char)*b))
-        b++;
-    while (e > b && isspace((unsigned char)e[-1]))
-        e--;
+    strip(&b, &e);
     return same_name(b, e, key) ? eq : NULL;
 }
 

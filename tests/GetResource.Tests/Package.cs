@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using GetResource.Update;
@@ -67,10 +66,10 @@ namespace GetResource.Tests
             return bw => { bw.Write(Type); bw.Write(FileName); bw.Write(data.Length); bw.Write(data); };
         }
 
-        /// <summary>Applies the package through UpdateFileBase.Update; what it shows goes into Shown.</summary>
-        public static bool Apply(string File, List<string> Shown = null)
+        /// <summary>Applies the package through UpdateFileBase.Update.</summary>
+        public static bool Apply(string File)
         {
-            return UpdateFileBase.Update(InstallPath, File, Info => { if (Shown != null) Shown.Add(Info); return true; });
+            return UpdateFileBase.Update(InstallPath, File, Info => true);
         }
     }
 }

@@ -83,7 +83,10 @@ namespace GetResource
         public bool ShowProgress(string Info)
         {
             m_strShow = Info == null ? "" : Info;
-            Invalidate();
+            if (InvokeRequired)
+                BeginInvoke(new MethodInvoker(Invalidate));
+            else
+                Invalidate();
             return true;
         }
 
@@ -91,7 +94,10 @@ namespace GetResource
         {
             if (nTag == 2)
             {
-                Close();
+                if (InvokeRequired)
+                    BeginInvoke(new MethodInvoker(Close));
+                else
+                    Close();
             }
         }
 

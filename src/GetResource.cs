@@ -52,7 +52,10 @@ namespace GetResource
                 Thread.Sleep(100);
             }
             if (IsWorking)
+            {
                 m_threadWork.Abort();
+                m_nStatus = 0;
+            }
         }
 
         protected bool IsStop
@@ -109,7 +112,15 @@ namespace GetResource
                 {
                     UpdateFile file = new UpdateFile(GetUpdateFileInfo(i),m_LocalFilePath);
                     ShowProgress("下载文件：第" + (Count - i + 1).ToString() + "个，共" + Count + "个 " + file.FileName);
-                    file.Download(Client);
+                    try
+                    {
+                        file.Download(Client);
+                    }
+                    catch (WebException e)
+                    {
+                        m_ErrorInfo = e.Message;
+                        break;
+                    }
 
                     //更新完毕，开始更新本地文件
                     ShowProgress("正在更新文件" + file.FileName + "...");

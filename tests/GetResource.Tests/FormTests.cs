@@ -74,6 +74,23 @@ namespace GetResource.Tests
         }
 
         [Fact]
+        public void TheThreadsProgressAndEnd_ReachTheWindowOnItsOwnThread()
+        {
+            FormThread form = new FormThread(new App { Working = false });
+            Exception error = null;
+            form.Shown += (s, e) => new System.Threading.Thread(() =>
+            {
+                try { form.ShowProgress("x"); form.ThreadStatusChange(2); }
+                catch (Exception x) { error = x; form.BeginInvoke(new MethodInvoker(form.Dispose)); }
+            }).Start();
+
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try { Application.Run(form); }
+            finally { Control.CheckForIllegalCrossThreadCalls = false; }
+            Assert.Null(error);
+        }
+
+        [Fact]
         public void ClosingWhileWorking_StopsOnYes_AndStaysOpenOnNo()
         {
             App app = new App();

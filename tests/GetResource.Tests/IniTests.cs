@@ -24,6 +24,8 @@ namespace GetResource.Tests
             Assert.Equal("2", ini.ReadString("C", "y"));
             Assert.Equal("", ini.ReadString("A", "none"));
 
+            ini.DeleteValue("A", "1");
+            ini.DeleteValue("A", "y");
             ini.DeleteValue("A", "k2");
             ini.DeleteValue("B");
             Assert.Equal("", ini.ReadString("A", "k2"));

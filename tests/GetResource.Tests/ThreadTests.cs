@@ -120,6 +120,19 @@ namespace GetResource.Tests
         }
 
         [Fact]
+        public void ADownloadThatFails_EndsTheWorkWithItsError_AndKeepsTheEntry()
+        {
+            File.WriteAllText(StartupDir + "User.ini", "[SystemInfo]\r\nUpdateFileCount=1\r\n");
+            m_UserIni.WriteString("SystemInfo", "UpdateFile1", Package.Dir + "absent.pkg\t2026-01-01 10:00:00");
+            Server server = new Server();
+
+            ThreadProgress thread = new ThreadGetInfoFromInternet(server);
+            Assert.True(server.Ended.WaitOne(30000));
+            Assert.NotEqual("", thread.ErrorInfo);
+            Assert.Equal("1", m_UserIni.ReadString("SystemInfo", "UpdateFileCount"));
+        }
+
+        [Fact]
         public void WithoutACount_ShowsThatThereIsNothingToFetch()
         {
             File.WriteAllText(StartupDir + "User.ini", "[SystemInfo]\r\nUpdateFileCount=none\r\n");

@@ -71,9 +71,11 @@ namespace SYRAVIO.DalvoLin.Base
                         while (read.Peek() >= 0)
                         {
                             line = read.ReadLine();
-                            if (line.IndexOf(Key) == -1)
+                            if (!line.StartsWith(Key))
                                 sFileContent = sFileContent + addNewline(line);
                             else
+                                break;
+                            if (line.StartsWith("[") && line.EndsWith("]"))
                                 break;
                         }
                     }

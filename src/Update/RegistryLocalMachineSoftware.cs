@@ -59,7 +59,7 @@ namespace GetResource.Update
         }
         public static void DeleteRegistryKey(string ItemName, string KeyName)
         {
-            RegistryKey key = GetRegistryKey(ItemName);
+            RegistryKey key = GetRegistryKey().OpenSubKey(ItemName, true);
             key.DeleteSubKey(KeyName);
             key.Close();
         }

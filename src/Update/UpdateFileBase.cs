@@ -144,15 +144,17 @@ namespace GetResource.Update
             {
                 Add(update);
 
+                FileStream BasicStream = null;
                 try
                 {
-                    FileStream BasicStream = new FileStream(FileName,
+                    BasicStream = new FileStream(FileName,
                         FileMode.Open,  FileAccess.Read);
 
                     BinaryReader FileIn = new BinaryReader(
                         BasicStream, WriteEncode);
 
-                    update.Excute(FileIn);
+                    if (!update.Excute(FileIn))
+                        return false;
 
                     FileIn.Close();
                     BasicStream.Close();
@@ -162,6 +164,11 @@ namespace GetResource.Update
                 {
                     System.Diagnostics.Trace.WriteLine(e.ToString());
                     return false;
+                }
+                finally
+                {
+                    if (BasicStream != null)
+                        BasicStream.Close();
                 }
             }
             return true;

@@ -52,6 +52,8 @@ namespace GetResource.Update
 
             Cmd.StartInfo.CreateNoWindow = true;
             Cmd.Start();
+            Cmd.WaitForExit();
+            Cmd.Close();
 
         }
         private void UnRegistCom(string FileName)
@@ -69,6 +71,8 @@ namespace GetResource.Update
 
             Cmd.StartInfo.CreateNoWindow = true;
             Cmd.Start();
+            Cmd.WaitForExit();
+            Cmd.Close();
 
         }
 

@@ -28,7 +28,7 @@ namespace GetResource.Update
         internal override void Do()
         {
             string dir = DstDir;
-            CanUndo = true;
+            CanUndo = !Directory.Exists(dir);
             
             System.IO.Directory.CreateDirectory(dir);
         }

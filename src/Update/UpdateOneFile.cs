@@ -22,11 +22,7 @@ namespace GetResource.Update
             if (File.Exists(DstFileName))
             {
                 string backUpFile = PathInFolder(BackUpDir, BackUpDir + m_FileName);
-                try
-                {
-                    File.Move(DstFileName, backUpFile);
-                }
-                catch { }
+                File.Move(DstFileName, backUpFile);
                 CanUndo = true;
             }
         }
@@ -49,7 +45,7 @@ namespace GetResource.Update
             File.Delete(PathInFolder(BackUpDir, BackUpDir + m_FileName));
         }
 
-        private static string PathInFolder(string Folder, string FileName)
+        internal static string PathInFolder(string Folder, string FileName)
         {
             string root = Path.GetFullPath(string.IsNullOrEmpty(Folder) ? "." : Folder);
             if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))

@@ -33,11 +33,11 @@ namespace GetResource.Update
         #region 属性
         protected string DstFileName
         {
-            get { return InstallPath + "Backup\\" + m_FileName; }
+            get { return UpdateOneFile.PathInFolder(InstallPath + "Backup\\", InstallPath + "Backup\\" + m_FileName); }
         }
         protected string TempFileName
         {
-            get { return InstallPath + "Temp\\" + m_FileName; }
+            get { return UpdateOneFile.PathInFolder(InstallPath + "Temp\\", InstallPath + "Temp\\" + m_FileName); }
         }
         #endregion
 

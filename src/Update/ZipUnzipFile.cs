@@ -16,9 +16,10 @@ namespace GetResource.Update
                 return -1;
 
             FileStream streamWriter = null;
+            ZipInputStream s = null;
             try
             {
-                ZipInputStream s = new ZipInputStream(File.OpenRead(zippedFileName));
+                s = new ZipInputStream(File.OpenRead(zippedFileName));
                 ZipEntry theEntry = s.GetNextEntry();
                 if (theEntry != null)
                 {
@@ -44,10 +45,12 @@ namespace GetResource.Update
                 }
                 s.Close();
             }
-            catch (Exception e)
+            finally
             {
-                string msg = e.Message;
-                return -2;
+                if (streamWriter != null)
+                    streamWriter.Close();
+                if (s != null)
+                    s.Close();
             }
             return 0;
         }

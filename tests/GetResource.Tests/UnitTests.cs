@@ -45,14 +45,13 @@ namespace GetResource.Tests
         {
             StringBuilder stubs = new StringBuilder(128);
             UpdateOneComFile.GetSystemDirectory(stubs, 128);
-            string log = stubs + "/regsvr32.log", ran = " (in " + Dir.TrimEnd('/') + ")";
+            string log = stubs + "/regsvr32.log", ran = " (in " + Dir.TrimEnd('/') + "): ";
+            File.WriteAllText(Dir + "x.ocx", "old");
 
             Assert.True(Package.Apply(Package.Write("com.pkg", new UpdateOneComFile(null, null, "", "x.ocx", Package.Zip("com")))));
             Assert.Equal("com", File.ReadAllText(Dir + "x.ocx"));
-            for (int i = 0; i < 50 && !(File.Exists(log) && File.ReadAllText(log).Contains("/i x.ocx /s" + ran)); i++)
-                System.Threading.Thread.Sleep(100);
-            Assert.Contains("/u x.ocx /s" + ran, File.ReadAllText(log));
-            Assert.Contains("/i x.ocx /s" + ran, File.ReadAllText(log));
+            Assert.Contains("/u x.ocx /s" + ran + "old\n", File.ReadAllText(log));
+            Assert.Contains("/i x.ocx /s" + ran + "com\n", File.ReadAllText(log));
         }
 
         [Fact]
@@ -89,12 +88,18 @@ namespace GetResource.Tests
                 Assert.Equal(42, rk.GetValue("number"));
                 Assert.Null(rk.GetValue("gone"));
             }
+
+            Registry.LocalMachine.CreateSubKey("Software\\" + key + "\\sub1").Close();
+            Registry.LocalMachine.CreateSubKey("Software\\" + key + "\\sub2").Close();
+            GetResource.Update.RegistryLocalMachineSoftware.DeleteRegistryKey("Software\\" + key, "sub1");
+            GetResource.Base.RegistryLocalMachineSoftware.DeleteRegistryKey("Software\\" + key, "sub2");
+            Assert.Empty(Registry.LocalMachine.OpenSubKey("Software\\" + key).GetSubKeyNames());
         }
 
         [Fact]
         public void ModifyXml_AddsModifiesAndDeletesNodes()
         {
-            File.WriteAllText(Dir + "app.xml", "<root><a id=\"1\">old</a><b id=\"2\"/></root>");
+            File.WriteAllText(Dir + "app.xml", "<root><a id=\"1\">old</a><b id=\"2\"/><d>keep</d><d>drop</d><e id=\"4\"/></root>");
             string orders = "<modify><file><type>xml</type><name>app.xml</name><items>"
                 + "<item><parent>/root</parent><type>add</type><name>c</name><value>added</value>"
                 + "<properties><property><name>id</name><value>3</value></property></properties></item>"
@@ -102,12 +107,16 @@ namespace GetResource.Tests
                 + "<property><name>id</name><value>1</value></property><properties><value>changed</value></properties></item>"
                 + "<item><parent>/root</parent><type>delete</type><name>b</name><value/>"
                 + "<property><name>id</name><value>2</value></property></item>"
+                + "<item><parent>/root</parent><type>delete</type><name>d</name><value>drop</value>"
+                + "<property><name>id</name><value>0</value></property></item>"
+                + "<item><parent>/root</parent><type>modify</type><name>e</name><value/>"
+                + "<property><name>id</name><value>4</value></property><properties><property><name>k</name><value>v</value></property></properties></item>"
                 + "</items></file></modify>";
 
             Assert.True(Package.Apply(Package.Write("xml.pkg", Package.Zipped(UpdateOneBase.TypeModify, "xml.xml", orders))));
             XmlDocument doc = new XmlDocument();
             doc.Load(Dir + "app.xml");
-            Assert.Equal("<root><a id=\"1\">changed</a><c id=\"3\">added</c></root>", doc.DocumentElement.OuterXml);
+            Assert.Equal("<root><a id=\"1\">changed</a><d>keep</d><e id=\"4\" k=\"v\" /><c id=\"3\">added</c></root>", doc.DocumentElement.OuterXml);
         }
 
         [Fact]
@@ -142,12 +151,10 @@ namespace GetResource.Tests
         }
 
         [Fact]
-        public void UnzipFile_ReportsAMissingOrBrokenPackage()
+        public void UnzipFile_ReportsAMissingPackage_AndABrokenOneFailsItsUnit()
         {
-            File.WriteAllText(Dir + "broken.zip", "not zip data");
-
             Assert.Equal(-1, ZipUnzipFile.UnzipFile(Dir + "missing.zip", Dir + "out.txt"));
-            Assert.Equal(-2, ZipUnzipFile.UnzipFile(Dir + "broken.zip", Dir + "out.txt"));
+            Assert.False(Package.Apply(Package.Write("broken.pkg", new UpdateOneCopyFile(null, null, "", "broken.txt", Encoding.ASCII.GetBytes("not zip data")))));
         }
     }
 }

@@ -30,6 +30,7 @@ namespace GetResource.Tests
             File.WriteAllText(Dir + "roll/keep.txt", "old");
             File.WriteAllText(Dir + "roll/gone.txt", "here");
             Package.Write("roll.pkg",
+                new UpdateOneCreateDir(null, null, "roll"),
                 new UpdateOneCopyFile(null, null, "roll\\", "keep.txt", Package.Zip("new")),
                 new UpdateOneDeleteFile(null, null, "roll\\", "gone.txt"),
                 new UpdateOneCreateDir(null, null, "rolldir"),
@@ -41,6 +42,25 @@ namespace GetResource.Tests
             Assert.Equal("here", File.ReadAllText(Dir + "roll/gone.txt"));
             Assert.False(Directory.Exists(Dir + "rolldir"));
             Assert.Equal("old", Registry.LocalMachine.OpenSubKey("Software\\" + key).GetValue("r"));
+        }
+
+        [Fact]
+        public void AFileWhoseBackupCannotBeMade_FailsThePackage_AndStays()
+        {
+            File.WriteAllText(Dir + "Backup/held.txt", "earlier");
+            File.WriteAllText(Dir + "held.txt", "old");
+            Package.Write("held.pkg", new UpdateOneCopyFile(null, null, "", "held.txt", Package.Zip("new")));
+
+            Update("held.pkg");
+            Assert.Equal("old", File.ReadAllText(Dir + "held.txt"));
+        }
+
+        [Fact]
+        public void AProgressCallbackThatRefuses_FailsThePackage()
+        {
+            string pkg = Package.Write("refused.pkg", new UpdateOneCreateDir(null, null, "refused"));
+
+            Assert.False(UpdateFileBase.Update(Package.InstallPath, pkg, Info => false));
         }
 
         [Fact]

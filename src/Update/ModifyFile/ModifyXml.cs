@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 
 namespace GetResource.Update.ModifyFile
@@ -101,12 +102,13 @@ namespace GetResource.Update.ModifyFile
             foreach (XmlNode xnNode in xnparent.SelectNodes(xnItem.SelectSingleNode(TypeInfo.xmlKeyName).InnerText))
             {
                 XmlElement xn = (XmlElement)xnNode;
-                if ((xnItem.SelectSingleNode(TypeInfo.xmlValue).InnerText == xn.Value && xn.Value != "")
+                if ((xnItem.SelectSingleNode(TypeInfo.xmlValue).InnerText == xn.InnerText && xn.InnerText != "")
                     || (xn.GetAttribute(xnItem.SelectSingleNode(TypeInfo.xmlProperty).SelectSingleNode(TypeInfo.xmlKeyName).InnerText) 
                     == xnItem.SelectSingleNode(TypeInfo.xmlProperty).SelectSingleNode(TypeInfo.xmlValue).InnerText))
                 {
-                    if (xnItem.SelectSingleNode(TypeInfo.xmlProperties).SelectSingleNode(TypeInfo.xmlValue).InnerText != "")
-                        xn.InnerText = xnItem.SelectSingleNode(TypeInfo.xmlProperties).SelectSingleNode(TypeInfo.xmlValue).InnerText;
+                    XmlNode xnText = xnItem.SelectSingleNode(TypeInfo.xmlProperties).SelectSingleNode(TypeInfo.xmlValue);
+                    if (xnText != null && xnText.InnerText != "")
+                        xn.InnerText = xnText.InnerText;
                     createAttribute(xn, xnItem.SelectSingleNode(TypeInfo.xmlProperties));
                     break;
                 }
@@ -120,10 +122,10 @@ namespace GetResource.Update.ModifyFile
         /// <param name="xnItem">XmlNode的配置对象</param>
         private void deleteNode(XmlNode xnparent, XmlNode xnItem)
         {
-            foreach (XmlNode xnNode in xnparent.SelectNodes(xnItem.SelectSingleNode(TypeInfo.xmlKeyName).InnerText))
+            foreach (XmlNode xnNode in xnparent.SelectNodes(xnItem.SelectSingleNode(TypeInfo.xmlKeyName).InnerText).Cast<XmlNode>().ToList())
             {
                 XmlElement xn = (XmlElement)xnNode;
-                if ((xnItem.SelectSingleNode(TypeInfo.xmlValue).InnerText == xn.Value && xn.Value != "")
+                if ((xnItem.SelectSingleNode(TypeInfo.xmlValue).InnerText == xn.InnerText && xn.InnerText != "")
                     || (xn.GetAttribute(xnItem.SelectSingleNode(TypeInfo.xmlProperty).SelectSingleNode(TypeInfo.xmlKeyName).InnerText)
                     == xnItem.SelectSingleNode(TypeInfo.xmlProperty).SelectSingleNode(TypeInfo.xmlValue).InnerText))
                 {

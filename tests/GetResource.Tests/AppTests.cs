@@ -6,7 +6,7 @@ using Xunit;
 namespace GetResource.Tests
 {
     /// <summary>
-    /// GetResource.exe run as a user runs it (jobs 1, 2 and 9), from the test's folder, where the build lays it
+    /// GetResource.exe run as a user runs it, from the test's folder, where the build lays it
     /// with its pictures and the main-program stand-in; it needs a display (xvfb-run).
     /// </summary>
     public class AppTests

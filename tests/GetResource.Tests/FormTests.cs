@@ -8,7 +8,7 @@ using Xunit;
 namespace GetResource.Tests
 {
     /// <summary>
-    /// The window's stop picture (job 7) and its closing (job 8), through FormThread's own handlers;
+    /// The window's stop picture and its closing, through FormThread's own handlers;
     /// the question that they ask is answered by a timer. They need a display (xvfb-run).
     /// </summary>
     public class FormTests

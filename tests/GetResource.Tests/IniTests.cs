@@ -5,7 +5,7 @@ using Xunit;
 namespace GetResource.Tests
 {
     /// <summary>
-    /// ReadWriteIniFile (job 10), on the kernel32 stand-in for its reads and writes.
+    /// ReadWriteIniFile, on the kernel32 stand-in for its reads and writes.
     /// </summary>
     public class IniTests
     {

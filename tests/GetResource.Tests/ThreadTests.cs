@@ -10,7 +10,7 @@ using Xunit;
 namespace GetResource.Tests
 {
     /// <summary>
-    /// The download list (job 3): ThreadGetInfoFromInternet reads User.ini and keeps Temp\ in
+    /// The download list: ThreadGetInfoFromInternet reads User.ini and keeps Temp\ in
     /// Application.StartupPath, which in a test is the test host's folder; both are removed after each test.
     /// </summary>
     public class ThreadTests : IDisposable

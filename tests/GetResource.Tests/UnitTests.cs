@@ -11,7 +11,7 @@ using Xunit;
 namespace GetResource.Tests
 {
     /// <summary>
-    /// The units of a package (job 4), each applied through UpdateFileBase.Update.
+    /// The units of a package, each applied through UpdateFileBase.Update.
     /// </summary>
     public class UnitTests
     {

@@ -8,7 +8,7 @@ namespace GetResource.Tests
 {
     /// <summary>
     /// A whole package through UpdateFile.Update, as the download thread applies it:
-    /// rolled back when a unit fails (job 5), submitted when all succeed (job 6).
+    /// rolled back when a unit fails, submitted when all succeed.
     /// </summary>
     public class UpdateFileTests
     {

@@ -17,10 +17,10 @@ namespace GetResource.Update
 
         internal UpdateOneComFile(string BackUpDir,  string InstallPath,
             string DstDir, string FileName, byte[] FileContents)
-            : base(2,BackUpDir,InstallPath, DstDir, FileName, FileContents)
+            : base(TypeUpdateCom,BackUpDir,InstallPath, DstDir, FileName, FileContents)
         {}
         internal UpdateOneComFile(string BackUpDir, string InstallPath)
-            : base(2, BackUpDir, InstallPath) { }
+            : base(TypeUpdateCom, BackUpDir, InstallPath) { }
         //这个比较特别，重载了Do方法，在拷贝原文件之前做备份，然后卸载，拷贝后注册。
 
         internal override void Do()

@@ -8,9 +8,9 @@ namespace GetResource.Update
     internal class UpdateOneDeleteFile : UpdateOneFile
     {
         internal UpdateOneDeleteFile(string BackUpDir, string InstallPath, string DstDir, string FileName)
-            : base(1, BackUpDir, InstallPath, DstDir, FileName) { }
+            : base(TypeDeleteFile, BackUpDir, InstallPath, DstDir, FileName) { }
         internal UpdateOneDeleteFile(string BackUpDir, string InstallPath)
-            : base(1, BackUpDir, InstallPath) { }
+            : base(TypeDeleteFile, BackUpDir, InstallPath) { }
 
         internal override void Do()
         {

@@ -12,12 +12,12 @@ namespace GetResource.Update
         string m_ExeName;
         internal UpdateOneRunExe(string BackUpDir, 
             string InstallPath, string ExeName)
-            : base(4, BackUpDir, InstallPath) 
+            : base(TypeRunExe, BackUpDir, InstallPath) 
         {
             m_ExeName = ExeName;
         }
         internal UpdateOneRunExe(string BackUpDir, string InstallPath)
-            : base(4, BackUpDir, InstallPath) { }
+            : base(TypeRunExe, BackUpDir, InstallPath) { }
 
         internal override void Do()
         {

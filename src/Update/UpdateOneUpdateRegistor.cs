@@ -10,10 +10,10 @@ namespace GetResource.Update
 
         internal UpdateOneUpdateRegistor(string BackUpDir, string InstallPath,
             string ItemName, string KeyName, string strItemValue)
-            : base(5,BackUpDir,InstallPath,ItemName,KeyName,strItemValue,0){}
+            : base(TypeUpdateReg,BackUpDir,InstallPath,ItemName,KeyName,strItemValue,0){}
         internal UpdateOneUpdateRegistor(string BackUpDir, string InstallPath,
             string ItemName, string KeyName, int nItemValue)
-            : base(5, BackUpDir, InstallPath, ItemName, KeyName, null, nItemValue) { }
+            : base(TypeUpdateReg, BackUpDir, InstallPath, ItemName, KeyName, null, nItemValue) { }
         // 只用于将原注册表项下的值回滚到原来的值
         /// <summary>
         /// 用于将原注册表项下的值回滚到原来的值
@@ -21,7 +21,7 @@ namespace GetResource.Update
         /// <param name="BackUpDir">备份文件的路径</param>
         /// <param name="InstallPath">安装目的路径</param>
         internal UpdateOneUpdateRegistor(string BackUpDir, string InstallPath)
-            : base(5, BackUpDir, InstallPath) { }
+            : base(TypeUpdateReg, BackUpDir, InstallPath) { }
 
         internal override void Do()
         {

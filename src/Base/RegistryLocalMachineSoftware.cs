@@ -10,20 +10,11 @@ namespace GetResource.Base
         }
         public static RegistryKey GetRegistryKey()
         {
-            RegistryKey softwareKey;
-
-            softwareKey = Registry.LocalMachine;
-
-            return softwareKey;
+            return Registry.LocalMachine;
         }
         public static RegistryKey GetRegistryKey(string ItemName)
         {
-            RegistryKey softwareKey;
-
-            softwareKey = Registry.LocalMachine;
-            softwareKey = softwareKey.OpenSubKey(ItemName);
-
-            return softwareKey;
+            return Registry.LocalMachine.OpenSubKey(ItemName);
         }
         public static object GetObjectValue(string ItemName, string KeyName)
         {
@@ -47,8 +38,7 @@ namespace GetResource.Base
         {
             try
             {
-                RegistryKey key = GetRegistryKey();
-                key = key.OpenSubKey(ItemName, true);
+                RegistryKey key = GetRegistryKey().OpenSubKey(ItemName, true);
                 key.SetValue(KeyName, Value);
                 key.Close();
             }

@@ -10,20 +10,11 @@ namespace GetResource.Update
         }
         public static RegistryKey GetRegistryKey()
         {
-            RegistryKey swKey;
-
-            swKey = Registry.LocalMachine;
-
-            return swKey;
+            return Registry.LocalMachine;
         }
         public static RegistryKey GetRegistryKey(string ItemName)
         {
-            RegistryKey swKey;
-
-            swKey = Registry.LocalMachine;
-            swKey = swKey.OpenSubKey(ItemName);
-
-            return swKey;
+            return Registry.LocalMachine.OpenSubKey(ItemName);
         }
         public static object GetObjectValue(string ItemName, string KeyName)
         {
@@ -47,8 +38,7 @@ namespace GetResource.Update
         {
             try
             {
-                RegistryKey key = GetRegistryKey();
-                key = key.OpenSubKey(ItemName, true);
+                RegistryKey key = GetRegistryKey().OpenSubKey(ItemName, true);
                 key.SetValue(KeyName, Value);
                 key.Close();
             }

@@ -92,16 +92,16 @@ namespace GetResource.Update
         /// <summary>
         /// 准备路径
         /// </summary>
-        /// <param name="RegKeyName"></param>
+        /// <param name="ApplicationPath"></param>
         /// <param name="ShowInfo"></param>
-        private static void PreparePath(string RegKeyName, dgtShowInfo ShowInfo)
+        private static void PreparePath(string ApplicationPath, dgtShowInfo ShowInfo)
         {
             //---判断InstallPath为空时为程序指定安装目录---
             if (InstallPath == null || InstallPath.Length == 0)
             {
                 try
                 {
-                    InstallPath = RegKeyName;              //获取默认安装路径
+                    InstallPath = ApplicationPath;              //获取默认安装路径
                     if (InstallPath.Length > 0 && InstallPath[InstallPath.Length - 1] != '\\')
                         InstallPath += '\\';
                     if (!Directory.Exists(InstallPath + "Temp"))    //准备文件目录
@@ -120,14 +120,14 @@ namespace GetResource.Update
         /// <summary>
         /// 这是外部调用的执行更新文件的公用静态方法
         /// </summary>
-        /// <param name="RegKeyName">注册表中记录应用程序路径的项名称</param>
+        /// <param name="ApplicationPath">应用程序路径</param>
         /// <param name="FileName">更新文件名</param>
         /// <param name="ShowInfo">用于显示更新信息的委托引用</param>
         /// <returns>成功失败的标志</returns>
-        public static bool Update(string RegKeyName,  string FileName,dgtShowInfo ShowInfo)
+        public static bool Update(string ApplicationPath,  string FileName,dgtShowInfo ShowInfo)
         {
             UpdateFileBase update = null;
-            PreparePath(RegKeyName, ShowInfo);          //准备更新文件的路径
+            PreparePath(ApplicationPath, ShowInfo);          //准备更新文件的路径
 
 
             if( InstallPath == null || InstallPath.Length == 0 )
